@@ -165,6 +165,7 @@ public class LevelGenerator : MonoBehaviour {
 
 
 		data = getTextData(levelNumber);
+        GameManager.instance.uiManager.percentage = (int)(bestHeight * 100f / data.GetLength(0));
 
         ParseColors("01");
         setPlayerColor(data[0, 0]);
@@ -172,7 +173,6 @@ public class LevelGenerator : MonoBehaviour {
 
 		createObstacles(data);
 
-        GameManager.instance.uiManager.percentage = (int)(bestHeight * 100f / data_column_length);
         GameManager.instance.uiManager.setSuccessRateText();
 	}
 
