@@ -249,9 +249,10 @@ public class LevelGenerator : MonoBehaviour {
 			} else if (i == 3 * data_column_length / 4) {
                 GameManager.instance.uiManager.set25LineHeight(startPos_y - ((i - 0.5f ) * step), screen_width / 2f);
 			}
-			if (i == data_column_length - bestHeight - 1 && bestHeight > 0) {
-				GameManager.instance.uiManager.setBestLineHeight (startPos_y - ((i - 0.5f ) * step), playerColor,screen_width / 2f);
-			}
+		}
+		int bestRow = data_column_length - bestHeight - 1;
+		if (bestHeight > 0 && bestRow < gameOverLine) {
+			GameManager.instance.uiManager.setBestLineHeight (startPos_y - ((bestRow - 0.5f ) * step), playerColor,screen_width / 2f);
 		}
 		GameManager.isAnimatingNextLevel = false;
 		if (!GameManager.isContinueUsed) {

@@ -18,7 +18,7 @@ public abstract class GameTest : IDisposable
         .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
         .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
         .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToList();
-    static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
+    static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".txt");
     protected StringWriter Output = new StringWriter();
     protected StatsServer Server;
 
