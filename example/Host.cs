@@ -32,6 +32,8 @@ public static class Host
 
     static GameObject Find(string name) => Engine.Objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
 
+    static GameObject Player() => Engine.Objects.FirstOrDefault(o => o.CompareTag("Player") && o.activeInHierarchy);
+
     public static void Do(string line)
     {
         var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -94,7 +96,7 @@ public static class Host
 
     static void Hit(string tag)
     {
-        var player = Engine.Objects.FirstOrDefault(o => o.CompareTag("Player") && o.activeInHierarchy);
+        var player = Player();
         if (player == null) { Console.WriteLine("no player"); return; }
         var p = player.transform.position;
         var other = Engine.Live<Obstacle>().Where(o => o.CompareTag(tag)).OrderBy(o => (o.transform.position - p).magnitude).FirstOrDefault();
@@ -105,7 +107,7 @@ public static class Host
 
     static void Finish()
     {
-        var player = Engine.Objects.FirstOrDefault(o => o.CompareTag("Player") && o.activeInHierarchy);
+        var player = Player();
         var line = Engine.Live<EndLevelTrigger>().FirstOrDefault();
         if (player == null || line == null) Console.WriteLine("no player or finish line");
         else Engine.Send(line.gameObject, "OnTriggerEnter", player.GetComponent<Collider>());

@@ -59,7 +59,7 @@ public static class Scenes
         foreach (var t in panel.GetComponentsInChildren<Text>()) { t.enabled = false; t.color.a = 0; }
     }
 
-    static GameObject Obstacle(string name, LevelGenerator levelGenerator)
+    static GameObject Obstacle(string name)
     {
         var root = Make(name);
         var body = Make("body", root.transform);
@@ -112,8 +112,8 @@ public static class Scenes
         var levelGenerator = gameManager.levelGenerator = Make("LevelGenerator").AddComponent<LevelGenerator>();
         lineSpawner.AddComponent<LineSpawner>().levelGenerator = levelGenerator;
 
-        levelGenerator.obstacles = Array.ConvertAll(Shapes, s => Obstacle("obstacle_" + s, levelGenerator));
-        levelGenerator.lowPolyObstacles = Array.ConvertAll(Shapes, s => Obstacle("obstacle_" + s + "_lowPoly", levelGenerator));
+        levelGenerator.obstacles = Array.ConvertAll(Shapes, s => Obstacle("obstacle_" + s));
+        levelGenerator.lowPolyObstacles = Array.ConvertAll(Shapes, s => Obstacle("obstacle_" + s + "_lowPoly"));
         levelGenerator.materials = new[] { new Material(), new Material() };
         levelGenerator.floorMaterial = new Material();
         levelGenerator.physMats = new[] { new PhysicMaterial { name = "bouncy" }, new PhysicMaterial { name = "stopped" } };

@@ -199,7 +199,7 @@ namespace UnityEngine
             Call(b, name);
         }
 
-        internal static void Deactivated(GameObject go)
+        internal static void Deactivated()
         {
             foreach (var r in routines) if (r.owner != null && !r.owner.gameObject.activeInHierarchy) r.done = true;
         }
@@ -368,7 +368,7 @@ namespace UnityEngine
             if (activeSelf == value) return;
             activeSelf = value;
             if (value) Engine.Wake(this, true);
-            else Engine.Deactivated(this);
+            else Engine.Deactivated();
         }
 
         public T AddComponent<T>() where T : Component, new()

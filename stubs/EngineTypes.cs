@@ -301,17 +301,12 @@ namespace UnityEngine
         static HttpClient client;
         static string clientProxy;
         public string text = "";
-        public string error;
         public override bool keepWaiting => false;
 
         public WWW(string url)
         {
             string proxy = Environment.GetEnvironmentVariable("http_proxy");
-            if (string.IsNullOrEmpty(proxy))
-            {
-                error = "no connection";
-                return;
-            }
+            if (string.IsNullOrEmpty(proxy)) return;
             try
             {
                 if (client == null || clientProxy != proxy)
@@ -321,11 +316,10 @@ namespace UnityEngine
                 }
                 using var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url));
                 text = response.Content.ReadAsStringAsync().Result;
-                if (!response.IsSuccessStatusCode) error = ((int)response.StatusCode).ToString();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                error = e.Message;
+                // a request that fails leaves text empty, as on a phone without a connection
             }
         }
 
