@@ -247,6 +247,7 @@ public class AdManager: MonoBehaviour {
 
     private void OnRewardedVideoFailedToPlayEvent(string adUnitId, string error)
     {
+        _rewardedAvailable = false;
         showRewarded();
         rewardedOpened = false;
     }

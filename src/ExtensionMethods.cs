@@ -171,7 +171,7 @@ public static class ExtensionMethods
     {
         go.layer = LayerMask.NameToLayer(layer);
     }
-    public static void EnableComponents<T>(this GameObject go) where T : Component
+    public static void EnableComponents<T>(this GameObject go) where T : Behaviour
     {
         var comps = go.GetComponents(typeof(T));
         var behaviours = new Behaviour[comps.Length];
@@ -181,7 +181,7 @@ public static class ExtensionMethods
             behaviours[i].enabled = true;
         }
     }
-    public static void EnableComponents<T>(this Component comp) where T : Component
+    public static void EnableComponents<T>(this Component comp) where T : Behaviour
     {
         var comps = comp.GetComponents(typeof(T));
         var behaviours = new Behaviour[comps.Length];
@@ -191,7 +191,7 @@ public static class ExtensionMethods
             behaviours[i].enabled = true;
         }
     }
-    public static void DisableComponents<T>(this GameObject go) where T : Component
+    public static void DisableComponents<T>(this GameObject go) where T : Behaviour
     {
         var comps = go.GetComponents(typeof(T));
         var behaviours = new Behaviour[comps.Length];
@@ -201,7 +201,7 @@ public static class ExtensionMethods
             behaviours[i].enabled = false;
         }
     }
-    public static void DisableComponents<T>(this Component comp) where T : Component
+    public static void DisableComponents<T>(this Component comp) where T : Behaviour
     {
         var comps = comp.GetComponents(typeof(T));
         var behaviours = new Behaviour[comps.Length];
@@ -245,5 +245,6 @@ public static class ExtensionMethods
 
             yield return new WaitForEndOfFrame();
         }
+        image.fillAmount = finalFill;
     }
 }

@@ -12,6 +12,12 @@ public class NewTouchController : MonoBehaviour
     private void Awake(){
         instance = this;
     }
+    void Update()
+    {
+        if (Input.GetMouseButtonDown(0)){
+            lastMousePos = Input.mousePosition;
+        }
+    }
     void FixedUpdate()
     {
         if (Input.GetMouseButtonDown(0)){

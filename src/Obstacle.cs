@@ -178,7 +178,7 @@ public class Obstacle : MonoBehaviour
 
     public void setSpeedVector(int speed, int directionXY, int directionZ)
     {
-        spdVec = speed * Mathf.Cos(Mathf.Deg2Rad * directionXY) * Vector3.right * 0.083f * Mathf.Cos(Mathf.Deg2Rad * directionZ) + speed * Mathf.Sin(Mathf.Deg2Rad * directionXY) * Vector3.up * 0.083f * Mathf.Cos(Mathf.Deg2Rad * directionZ) + speed * Mathf.Sin(Mathf.Deg2Rad * directionZ) * Vector3.back;
+        spdVec = speed * Mathf.Cos(Mathf.Deg2Rad * directionXY) * Vector3.right * 0.083f * Mathf.Cos(Mathf.Deg2Rad * directionZ) + speed * Mathf.Sin(Mathf.Deg2Rad * directionXY) * Vector3.up * 0.083f * Mathf.Cos(Mathf.Deg2Rad * directionZ) + speed * Mathf.Sin(Mathf.Deg2Rad * directionZ) * Vector3.back * 0.083f;
     }
 
     public void setBoomerangOrFriction(int boomerang, int frictionOrPattern)

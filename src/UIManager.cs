@@ -318,8 +318,8 @@ public class UIManager : MonoBehaviour
             yield break;
         }
 
-        txts.successRate.gameObject.SetActive(true);
         string[] str = www.text.Split('|');
+        txts.successRate.gameObject.SetActive(float.Parse(str[1]) != 0);
         // The ratio is truncated to a whole percent and capped at 100: "30|120" shows 25%.
         int rate = (int)((float.Parse(str[0]) / float.Parse(str[1])) * 100);
         if (rate > 100)

@@ -56,6 +56,15 @@ public class EngineDrivenTests : GameTest
         Do("wait 0.2");
         Assert.InRange(o.rigid.velocity.x, 0.6f, 0.664f);
         Assert.Equal(0, o.rigid.velocity.y);
+        // A depth angle takes the same 0.083 scale: speed 10 at 90 degrees is 0.83 towards the camera.
+        BuildManager.isBuildModeActive = true;
+        BuildManager.csvText = ((TextAsset)Resources.Load("Levels/_717", typeof(TextAsset))).text.Replace("@2|0|0|10|8", "@2|0|90|10|8");
+        Game.levelGenerator.destroyLevel();
+        Do("wait 0.1");
+        var d = Moving.Single();
+        Trigger(d);
+        Do("wait 0.3");
+        Assert.InRange(d.rigid.velocity.z, -0.83f, -0.6f);
     }
 
     [Fact]
@@ -192,6 +201,10 @@ public class EngineDrivenTests : GameTest
         Assert.True(GameManager.isContinueUsed);
         Assert.Equal(1, GameManager.rewardedUsage);
         Assert.Equal(1, N("Adjust trackEvent ADJUST_REWARDED_TOKEN"));
+        // A loaded video that fails to play is not shown again: a fresh one is requested.
+        MoPubManager.OnRewardedVideoFailedToPlayEvent("", "");
+        Assert.Equal(1, N("SHOWING REWARDED"));
+        Assert.False(AdManager.rewardedOpened);
     }
 
     [Fact]

@@ -150,7 +150,13 @@ public class RunTests : PlayTest
     [Fact]
     public void SwipeOverThirtyPixelsStartsRun()
     {
-        Do("wait 4", "drag 0 20");
+        // A press on a frame without a physics step still sets the start of the swipe.
+        Do("wait 4");
+        Time.timeScale = 0.5f;
+        Do("drag 0 20");
+        Assert.False(GameManager.isRunning);
+        Time.timeScale = 1;
+        Do("release", "drag 0 20");
         Assert.False(GameManager.isRunning);
         Do("drag 0 100");
         Assert.True(GameManager.isRunning);
