@@ -59,15 +59,15 @@ public class BuildManager : MonoBehaviour
     public void OnCameraSpeedInput(InputField input)
     {
         if(string.IsNullOrEmpty(input.text)) return;
-        var level = int.Parse(input.text);
-        level = level > 0 ? level : 1;
-        input.text = level.ToString();
-        GameManager.instance.buildModeCamSpeed = level / 100f;
+        var speed = int.Parse(input.text);
+        speed = speed > 0 ? speed : 1;
+        input.text = speed.ToString();
+        GameManager.instance.buildModeCamSpeed = speed / 100f;
     }
 
-    public void SetLevel(int input)
+    public void SetLevel(int level)
     {
-        SaveLoadManager.setCustomLevel(input);
+        SaveLoadManager.setCustomLevel(level);
         if (SaveLoadManager.getCustomLevel() > 998) prevLevelButton.interactable = false;
         if (SaveLoadManager.getCustomLevel() < 2) prevLevelButton.interactable = false;
         var url = "http://203.0.113.10/colortrouble/levels/_" + SaveLoadManager.getCustomLevel().ToString("000") + ".csv";

@@ -26,9 +26,9 @@ public static class ExtensionMethods
     {
         if (s.Length > 0)
         {
-            var a = s.ToCharArray();
-            a[0] = char.ToUpper(a[0]);
-            return new string (a);
+            var chars = s.ToCharArray();
+            chars[0] = char.ToUpper(chars[0]);
+            return new string (chars);
         }
 
         return s;

@@ -100,8 +100,8 @@ public class GameManager : MonoBehaviour
             sliced = "100,150,160,170,180"; // get default
         }
 
-        string[] arr = sliced.Trim().Split(',');
-        foreach(string numstr in arr) {
+        string[] speeds = sliced.Trim().Split(',');
+        foreach(string numstr in speeds) {
             int num = int.Parse(numstr);
             speedList.Add(num);
         }

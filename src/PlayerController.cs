@@ -31,10 +31,10 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    public void setColorAndShape(Color color, int i, int shape)
+    public void setColorAndShape(Color color, int colorIndex, int shape)
     {
         GameManager.instance.uiManager.imgs.img_bar.color = color;
-        this.colorType = i;
+        this.colorType = colorIndex;
     }
 
     public void setActive(bool isActive)

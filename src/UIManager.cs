@@ -91,22 +91,21 @@ public class UIManager : MonoBehaviour
 
     void SetHandAnimObjects()
     {
-        // Despite its name this holds childCount, so the indices below pick the last three
-        // siblings; the parent needs at least three children.
-        int lastChildIndex = handAnimation.transform.parent.childCount;
+        // The indices below pick the last three siblings; the parent needs at least three children.
+        int childCount = handAnimation.transform.parent.childCount;
         if (isArrowsShown)
         {
-            handAnimation.transform.parent.GetChild(lastChildIndex - 1).gameObject.SetActive(true);
-            handAnimation.transform.parent.GetChild(lastChildIndex - 2).gameObject.SetActive(true);                       
+            handAnimation.transform.parent.GetChild(childCount - 1).gameObject.SetActive(true);
+            handAnimation.transform.parent.GetChild(childCount - 2).gameObject.SetActive(true);                       
             // With arrows visible the label drops its angle brackets, which stand in for the
             // arrows otherwise.
-            handAnimation.transform.parent.GetChild(lastChildIndex - 3).GetComponent<TextMesh>().text = "swipe to start";             
+            handAnimation.transform.parent.GetChild(childCount - 3).GetComponent<TextMesh>().text = "swipe to start";             
         }
         else
         {
-            handAnimation.transform.parent.GetChild(lastChildIndex - 1).gameObject.SetActive(false);
-            handAnimation.transform.parent.GetChild(lastChildIndex - 2).gameObject.SetActive(false);            
-            handAnimation.transform.parent.GetChild(lastChildIndex - 3).GetComponent<TextMesh>().text = "< swipe to start >";
+            handAnimation.transform.parent.GetChild(childCount - 1).gameObject.SetActive(false);
+            handAnimation.transform.parent.GetChild(childCount - 2).gameObject.SetActive(false);            
+            handAnimation.transform.parent.GetChild(childCount - 3).GetComponent<TextMesh>().text = "< swipe to start >";
         }
     }
 
@@ -318,10 +317,10 @@ public class UIManager : MonoBehaviour
             yield break;
         }
 
-        string[] str = www.text.Split('|');
-        txts.successRate.gameObject.SetActive(float.Parse(str[1]) != 0);
+        string[] counts = www.text.Split('|');
+        txts.successRate.gameObject.SetActive(float.Parse(counts[1]) != 0);
         // The ratio is truncated to a whole percent and capped at 100: "30|120" shows 25%.
-        int rate = (int)((float.Parse(str[0]) / float.Parse(str[1])) * 100);
+        int rate = (int)((float.Parse(counts[0]) / float.Parse(counts[1])) * 100);
         if (rate > 100)
         {
             rate = 100;
