@@ -25,7 +25,7 @@ public class AdManager: MonoBehaviour {
     private static bool _rewardedAvailable = false;
     private static bool _interstitialAvailable = false;
 
-    private System.Nullable<bool> _isGdprApplicable = false;
+    private bool? _isGdprApplicable = false;
     private MoPubBase.Consent.Status _currentConsentStatus;
     private bool _canCollectPersonalInfo;
     private bool _shouldShowConsentDialog;

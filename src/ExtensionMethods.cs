@@ -174,41 +174,33 @@ public static class ExtensionMethods
     public static void EnableComponents<T>(this GameObject go) where T : Behaviour
     {
         var comps = go.GetComponents(typeof(T));
-        var behaviours = new Behaviour[comps.Length];
         for (int i = 0; i < comps.Length; i++)
         {
-            behaviours[i] = comps[i] as Behaviour;
-            behaviours[i].enabled = true;
+            (comps[i] as Behaviour).enabled = true;
         }
     }
     public static void EnableComponents<T>(this Component comp) where T : Behaviour
     {
         var comps = comp.GetComponents(typeof(T));
-        var behaviours = new Behaviour[comps.Length];
         for (int i = 0; i < comps.Length; i++)
         {
-            behaviours[i] = comps[i] as Behaviour;
-            behaviours[i].enabled = true;
+            (comps[i] as Behaviour).enabled = true;
         }
     }
     public static void DisableComponents<T>(this GameObject go) where T : Behaviour
     {
         var comps = go.GetComponents(typeof(T));
-        var behaviours = new Behaviour[comps.Length];
         for (int i = 0; i < comps.Length; i++)
         {
-            behaviours[i] = comps[i] as Behaviour;
-            behaviours[i].enabled = false;
+            (comps[i] as Behaviour).enabled = false;
         }
     }
     public static void DisableComponents<T>(this Component comp) where T : Behaviour
     {
         var comps = comp.GetComponents(typeof(T));
-        var behaviours = new Behaviour[comps.Length];
         for (int i = 0; i < comps.Length; i++)
         {
-            behaviours[i] = comps[i] as Behaviour;
-            behaviours[i].enabled = false;
+            (comps[i] as Behaviour).enabled = false;
         }
     }
     public static bool HasComponent<T>(this GameObject gameObject)

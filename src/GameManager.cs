@@ -80,9 +80,9 @@ public class GameManager : MonoBehaviour
             if (SaveLoadManager.getLevel() < 4) {
                 cameraController.setSpeed(speedList[1] * 0.0085f);
             } else if (SaveLoadManager.getLevelCycle() < speedList.Count - 1) {
-                cameraController.setSpeed((float)speedList[SaveLoadManager.getLevelCycle() + 1] / 100f);
+                cameraController.setSpeed(speedList[SaveLoadManager.getLevelCycle() + 1] / 100f);
             } else {
-                cameraController.setSpeed((float)speedList[speedList.Count - 1] / 100f);
+                cameraController.setSpeed(speedList[speedList.Count - 1] / 100f);
             }
         }
 
@@ -191,8 +191,8 @@ public class GameManager : MonoBehaviour
         levelGenerator.playerController.GetComponent<MeshRenderer>().material = levelGenerator.playerController.playerMaterials[0];
 
         SaveLoadManager.increaseLevel();
-        if ((int)((SaveLoadManager.getLevel()-1)/(speedList[0])) > SaveLoadManager.getLevelCycle()) {
-            SaveLoadManager.setLevelCycle(((int)((SaveLoadManager.getLevel()-1)/(speedList[0]))));
+        if ((SaveLoadManager.getLevel()-1)/speedList[0] > SaveLoadManager.getLevelCycle()) {
+            SaveLoadManager.setLevelCycle((SaveLoadManager.getLevel()-1)/speedList[0]);
             uiManager.openEndGamePanel();
         } else {
             resetGame(false);

@@ -52,10 +52,8 @@ public class NewTouchController : MonoBehaviour
     public Vector3 GetWorldPositionOnPlane(Vector3 screenPosition, float z){
         Ray ray = Camera.main.ScreenPointToRay(screenPosition);
 
-        Plane plane = touchPlane;
-
         float distance;
-        plane.Raycast(ray, out distance);
+        touchPlane.Raycast(ray, out distance);
         return ray.GetPoint(distance);
     }
 
