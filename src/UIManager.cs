@@ -59,8 +59,8 @@ public class UIManager : MonoBehaviour
     }
     void Start()
     {
-        // Debug objects are shown only when the saved admin value equals 55.
-        if (SaveLoadManager.getAdminRights() == 55)
+        // Debug objects are shown only to an admin.
+        if (SaveLoadManager.isAdmin())
         {
             fpsIndicator.SetActive(true);
             buildButton.SetActive(true);
